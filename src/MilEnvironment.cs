@@ -115,13 +115,13 @@ namespace MilCommon
             switch (visionSetting.MilErrPrint)
             {
                 case eMilErrPrint.Off:
-                    // The values 1, 0 and 11 are passed as they stand to the M_ERROR control; each
-                    // enum value picks one of them. Any other enum value leaves the current
-                    // setting unchanged.
-                    MIL.MappControl(MIL.M_DEFAULT, MIL.M_ERROR, (MIL_INT)1);
+                    // The values 0 (print disable), 1 (print enable) and 11 (throw exception) are
+                    // passed as they stand to the M_ERROR control; each enum value picks one of
+                    // them. Any other enum value leaves the current setting unchanged.
+                    MIL.MappControl(MIL.M_DEFAULT, MIL.M_ERROR, (MIL_INT)0);
                     break;
                 case eMilErrPrint.Console:
-                    MIL.MappControl(MIL.M_DEFAULT, MIL.M_ERROR, (MIL_INT)0);
+                    MIL.MappControl(MIL.M_DEFAULT, MIL.M_ERROR, (MIL_INT)1);
                     break;
                 case eMilErrPrint.Monitor:
                     MIL.MappControl(MIL.M_DEFAULT, MIL.M_ERROR, (MIL_INT)11);
@@ -600,9 +600,7 @@ namespace MilCommon
             ClearImage(id);
             image = id;
 
-            // image was just assigned a boxed MIL_ID, so it is never null here and this path
-            // always returns 0.
-            return image != null ? 0 : ErrorVisionUnknown;
+            return (id != MIL.M_NULL) ? 0 : ErrorVisionUnknown;
         }
         public bool IsFlipEnabled(VisionCommon.CamConfig camConfig)
         {
@@ -1020,10 +1018,6 @@ namespace MilCommon
             }
             size.Channel = camConfig.ImageSize.Channel;
             size.BitDepth = camConfig.ImageSize.BitDepth;
-            // The sizes computed above are overwritten by the ImageSize value read from the Cam1
-            // device JSON, whatever camConfig was passed.
-            string fullPath = Path.Combine(ApplicationExt.DataPath, "_config_device", eCamId.Cam1.ToString() + ".json");
-            size = JsonManager.GetValue<ImageSize>(fullPath, "ImageSize");
             return size;
         }
 
