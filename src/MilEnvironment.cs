@@ -135,31 +135,37 @@ namespace MilCommon
             // hardware. It returns M_NULL when allocation threw, and the exception is only logged.
             AllocSys(boardType, boardSlotPos);
 
-            if (Systems.ContainsKey(boardType))
+            lock (LockObj)
             {
-                if (Systems[boardType].ContainsKey(boardSlotPos))
+                if (Systems.ContainsKey(boardType))
                 {
-                    return Systems[boardType][boardSlotPos];
+                    if (Systems[boardType].ContainsKey(boardSlotPos))
+                    {
+                        return Systems[boardType][boardSlotPos];
+                    }
+                    else
+                    {
+                        _Logger.FuncE($"MilSystems[{boardType}] do not contain boardSlotPos [{boardSlotPos}]", "GetSystem");
+                    }
                 }
                 else
                 {
-                    _Logger.FuncE($"MilSystems[{boardType}] do not contain boardSlotPos [{boardSlotPos}]", "GetSystem");
+                    _Logger.FuncE($"MilSystems do not contain boardType [{boardType}]", "GetSystem");
                 }
-            }
-            else
-            {
-                _Logger.FuncE($"MilSystems do not contain boardType [{boardType}]", "GetSystem");
             }
 
             return MIL.M_NULL;
         }
         public bool IsSysAllocated(eBoardType boardType, eBoardSlotPos boardSlotPos)
         {
-            if (Systems.ContainsKey(boardType))
+            lock (LockObj)
             {
-                if (Systems[boardType].ContainsKey(boardSlotPos))
+                if (Systems.ContainsKey(boardType))
                 {
-                    return true;
+                    if (Systems[boardType].ContainsKey(boardSlotPos))
+                    {
+                        return true;
+                    }
                 }
             }
 
@@ -174,8 +180,8 @@ namespace MilCommon
             try
             {
                 // AllocSys takes the same lock as the singleton getter, so only one thread
-                // allocates a system at a time. Other readers of Systems, such as IsSysAllocated,
-                // do not take the lock.
+                // allocates a system at a time. GetSystem and IsSysAllocated read Systems under it
+                // too.
                 lock (LockObj)
                 {
                     if (IsSysAllocated(boardType, boardSlotPos))
@@ -207,7 +213,7 @@ namespace MilCommon
                         }
                         _Logger.FuncI($"BoardType : {systemDescriptor} / BoardSlotPos : {(int)boardSlotPos} / MilSystem[{(int)boardSlotPos}] : {system}", "AllocSys");
                         // The same shared MIL_ID can be stored under several keys. Dispose frees
-                        // every stored value, so the shared system is freed once per key.
+                        // it once, after the other systems.
                         Systems[boardType].Add(boardSlotPos, system);
                     }
                 }
@@ -312,11 +318,16 @@ namespace MilCommon
                 foreach (var boardPosSystem in milSystems.Value)
                 {
                     MIL_ID system = boardPosSystem.Value;
-                    if (system != MIL.M_NULL)
+                    if (system != MIL.M_NULL && system != _DefaultSys)
                     {
                         MIL.MsysFree(system);
                     }
                 }
+            }
+            if (_DefaultSys != MIL.M_NULL)
+            {
+                MIL.MsysFree(_DefaultSys);
+                _DefaultSys = MIL.M_NULL;
             }
             Systems.Clear();
             if (Application != MIL.M_NULL)
@@ -635,9 +646,17 @@ namespace MilCommon
             try
             {
                 // The crop is a child buffer of imageId when the ROI size differs from the image
-                // size. It is not freed here; freeing the parent releases it.
+                // size. It is freed once saved.
                 MIL_ID cropedImage = CropImage(imageId, roi);
-                SaveImage(filePath, cropedImage);
+                int result = SaveImage(filePath, cropedImage);
+                if (cropedImage != imageId)
+                {
+                    FreeImage(cropedImage);
+                }
+                if (result != 0)
+                {
+                    return result;
+                }
             }
             catch (Exception ex)
             {
@@ -657,9 +676,9 @@ namespace MilCommon
             try
             {
                 // The directory is created when missing. A bare file name gives an empty folder
-                // path, and DirectoryInfo then throws into the catch.
+                // path: the file goes to the current directory.
                 string folderPath = Path.GetDirectoryName(filePath);
-                if (Directory.Exists(folderPath) == false)
+                if (folderPath != string.Empty && Directory.Exists(folderPath) == false)
                 {
                     new DirectoryInfo(folderPath).Create();
                 }
@@ -1150,9 +1169,15 @@ namespace MilCommon
                 else
                 {
                     MIL.MbufGet2d(image, 0L, 0L, imageSize.Width, imageSize.Height, buffer);
-                    // An 8bpp indexed bitmap keeps the default palette, so the gray values are
-                    // written as palette indices.
+                    // The gray values are written as palette indices, so the palette is set to the
+                    // gray ramp: index i shows gray level i.
                     mapImage = new Bitmap(imageSize.Width, imageSize.Height, PixelFormat.Format8bppIndexed);
+                    ColorPalette palette = mapImage.Palette;
+                    for (int i = 0; i < palette.Entries.Length; i++)
+                    {
+                        palette.Entries[i] = Color.FromArgb(i, i, i);
+                    }
+                    mapImage.Palette = palette;
                 }
                 // The MIL buffer rows are tightly packed, while Bitmap rows are padded to a
                 // multiple of four bytes (Stride), so rows are copied one at a time. Example:
@@ -1205,15 +1230,25 @@ namespace MilCommon
         }
         public static int GetSharpnessWithCropRoi(MIL_ID image, Rect cropRoi)
         {
-            // When the ROI is smaller than the image, the child buffer created here is not freed
+            // When the ROI is smaller than the image, the child buffer created here is freed
             // after measuring.
             MIL_ID child = CropImage(image, cropRoi);
-            return GetSharpness(child);
+            int sharpness = GetSharpness(child);
+            if (child != image)
+            {
+                FreeImage(child);
+            }
+            return sharpness;
         }
         public static int GetSharpnessWithCropRoi(MIL_ID image, ROI cropRoi)
         {
             MIL_ID child = CropImage(image, cropRoi);
-            return GetSharpness(child);
+            int sharpness = GetSharpness(child);
+            if (child != image)
+            {
+                FreeImage(child);
+            }
+            return sharpness;
         }
         public static int GetSharpness(MIL_ID image)
         {
@@ -1228,12 +1263,22 @@ namespace MilCommon
         public static BrightnessResult GetBrightnessWithCropRoi(MIL_ID image, Rect cropRoi)
         {
             MIL_ID child = CropImage(image, cropRoi);
-            return GetBrightness(child, GetRectCenter(cropRoi));
+            BrightnessResult brightness = GetBrightness(child, GetRectCenter(cropRoi));
+            if (child != image)
+            {
+                FreeImage(child);
+            }
+            return brightness;
         }
         public static BrightnessResult GetBrightnessWithCropRoi(MIL_ID image, ROI cropRoi)
         {
             MIL_ID child = CropImage(image, cropRoi);
-            return GetBrightness(child, cropRoi.Center);
+            BrightnessResult brightness = GetBrightness(child, cropRoi.Center);
+            if (child != image)
+            {
+                FreeImage(child);
+            }
+            return brightness;
         }
         public static BrightnessResult GetBrightness(MIL_ID image, ImagePoint imagePoint)
         {
@@ -1338,12 +1383,13 @@ namespace MilCommon
                         // lands at x 640, y 0. MbufCopyClip drops anything outside the grid.
                         MIL.MbufCopyClip(overlayImages[fovInfo], gridBuffer, (colIdx - leftTopColIdx) * imageSize.Width, (rowIdx - leftTopRowIdx) * imageSize.Height);
                     }
-                    SaveImage(filePath, gridBuffer);
+                    return SaveImage(filePath, gridBuffer);
                 }
             }
             catch (Exception ex)
             {
                 _Logger.E(ex.Message, "SaveScreenShot");
+                return ErrorVisionUnknown;
             }
             finally
             {
@@ -1354,7 +1400,7 @@ namespace MilCommon
                 }
             }
 
-            // Exceptions are only logged, so this returns 0 even when the save failed.
+            // With no FOV given there is nothing to save.
             return 0;
         }
 

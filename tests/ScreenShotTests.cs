@@ -74,7 +74,8 @@ namespace MilCommon.Tests
             // The colour copy that the overlay is drawn into is licence-guarded, so none is made.
             Assert.Equal(MIL.M_NULL, MilEnvironment.GetOverlayImage(display));
             Assert.Equal(new byte[] { 5, 6 }, Mil.Pixels(display.Image, 2, 1));
-            Assert.Equal(0, MilEnvironment.SaveScreenShot(file, new List<FovInfo> { leftTop }, eDisplayType.Main));
+            // The save is licence-guarded too: it writes no file, and the screenshot says it failed.
+            Assert.Equal(Mil.ErrorVisionUnknown, MilEnvironment.SaveScreenShot(file, new List<FovInfo> { leftTop }, eDisplayType.Main));
             Assert.False(File.Exists(file));
             Assert.Equal(Mil.ErrorVisionUnknown, MilEnvironment.SaveScreenShot(file, new List<FovInfo> { subOnly }, eDisplayType.Main));
         }
