@@ -115,16 +115,15 @@ namespace MilCommon
             switch (visionSetting.MilErrPrint)
             {
                 case eMilErrPrint.Off:
-                    // The values 0 (print disable), 1 (print enable) and 11 (throw exception) are
-                    // passed as they stand to the M_ERROR control; each enum value picks one of
-                    // them. Any other enum value leaves the current setting unchanged.
-                    MIL.MappControl(MIL.M_DEFAULT, MIL.M_ERROR, (MIL_INT)0);
+                    // Each enum value picks one M_ERROR control value. Any other enum value leaves
+                    // the current setting unchanged.
+                    MIL.MappControl(MIL.M_DEFAULT, MIL.M_ERROR, MIL.M_PRINT_DISABLE);
                     break;
                 case eMilErrPrint.Console:
-                    MIL.MappControl(MIL.M_DEFAULT, MIL.M_ERROR, (MIL_INT)1);
+                    MIL.MappControl(MIL.M_DEFAULT, MIL.M_ERROR, MIL.M_PRINT_ENABLE);
                     break;
                 case eMilErrPrint.Monitor:
-                    MIL.MappControl(MIL.M_DEFAULT, MIL.M_ERROR, (MIL_INT)11);
+                    MIL.MappControl(MIL.M_DEFAULT, MIL.M_ERROR, MIL.M_THROW_EXCEPTION);
                     break;
             }
         }
@@ -1093,10 +1092,9 @@ namespace MilCommon
             ImageSize imageSize = GetImageSize(imageId);
             if (imageSize.Channel == 3)
             {
-                // The literal combines MIL data-format flags for packed, interleaved 24-bit
-                // colour, so byteArry must hold width*height*3 bytes in pixel order rather than
-                // one plane per band.
-                MIL.MbufPutColor2d(imageId, 135168L, MIL.M_ALL_BANDS, 0L, 0L, width, height, byteArry);
+                // Packed, interleaved 24-bit colour, so byteArry must hold width*height*3 bytes
+                // in pixel order rather than one plane per band.
+                MIL.MbufPutColor2d(imageId, MIL.M_PACKED + MIL.M_BGR24, MIL.M_ALL_BANDS, 0L, 0L, width, height, byteArry);
             }
             else
             {
@@ -1139,9 +1137,9 @@ namespace MilCommon
             MIL.MbufAllocColor(Instance.GetSystem(boardType, boardSlotPos), 3L, imageSize.Width, imageSize.Height, 8, MIL.M_IMAGE + MIL.M_GRAB + MIL.M_PROC + MIL.M_DISP, ref imgRGBA);
             // The three copies fill the red, green and blue bands from the same gray source, so
             // the result looks gray but has three channels.
-            MIL.MbufCopyColor(imageId, imgRGBA, 8L);
-            MIL.MbufCopyColor(imageId, imgRGBA, 16L);
-            MIL.MbufCopyColor(imageId, imgRGBA, 32L);
+            MIL.MbufCopyColor(imageId, imgRGBA, MIL.M_RED);
+            MIL.MbufCopyColor(imageId, imgRGBA, MIL.M_GREEN);
+            MIL.MbufCopyColor(imageId, imgRGBA, MIL.M_BLUE);
 
             return imgRGBA;
         }
@@ -1161,9 +1159,9 @@ namespace MilCommon
                 Bitmap mapImage;
                 if (imageSize.Channel == 3)
                 {
-                    // The literal requests packed, interleaved 24-bit colour, so the buffer layout
-                    // matches a Format24bppRgb row of width*3 bytes with no padding between rows.
-                    MIL.MbufGetColor2d(image, 133120L, MIL.M_ALL_BANDS, 0L, 0L, imageSize.Width, imageSize.Height, buffer);
+                    // Packed, interleaved 24-bit colour, so the buffer layout matches a
+                    // Format24bppRgb row of width*3 bytes with no padding between rows.
+                    MIL.MbufGetColor2d(image, MIL.M_PACKED + MIL.M_RGB24, MIL.M_ALL_BANDS, 0L, 0L, imageSize.Width, imageSize.Height, buffer);
                     mapImage = new Bitmap(imageSize.Width, imageSize.Height, PixelFormat.Format24bppRgb);
                 }
                 else
