@@ -646,11 +646,11 @@ namespace MilCommon
             {
                 // The crop is a child buffer of imageId when the ROI size differs from the image
                 // size. It is freed once saved.
-                MIL_ID cropedImage = CropImage(imageId, roi);
-                int result = SaveImage(filePath, cropedImage);
-                if (cropedImage != imageId)
+                MIL_ID croppedImage = CropImage(imageId, roi);
+                int result = SaveImage(filePath, croppedImage);
+                if (croppedImage != imageId)
                 {
-                    FreeImage(cropedImage);
+                    FreeImage(croppedImage);
                 }
                 if (result != 0)
                 {
@@ -1133,15 +1133,15 @@ namespace MilCommon
             {
                 return CloneImage(imageId);
             }
-            MIL_ID imgRGBA = MIL.M_NULL;
-            MIL.MbufAllocColor(Instance.GetSystem(boardType, boardSlotPos), 3L, imageSize.Width, imageSize.Height, 8, MIL.M_IMAGE + MIL.M_GRAB + MIL.M_PROC + MIL.M_DISP, ref imgRGBA);
+            MIL_ID imgRGB = MIL.M_NULL;
+            MIL.MbufAllocColor(Instance.GetSystem(boardType, boardSlotPos), 3L, imageSize.Width, imageSize.Height, 8, MIL.M_IMAGE + MIL.M_GRAB + MIL.M_PROC + MIL.M_DISP, ref imgRGB);
             // The three copies fill the red, green and blue bands from the same gray source, so
             // the result looks gray but has three channels.
-            MIL.MbufCopyColor(imageId, imgRGBA, MIL.M_RED);
-            MIL.MbufCopyColor(imageId, imgRGBA, MIL.M_GREEN);
-            MIL.MbufCopyColor(imageId, imgRGBA, MIL.M_BLUE);
+            MIL.MbufCopyColor(imageId, imgRGB, MIL.M_RED);
+            MIL.MbufCopyColor(imageId, imgRGB, MIL.M_GREEN);
+            MIL.MbufCopyColor(imageId, imgRGB, MIL.M_BLUE);
 
-            return imgRGBA;
+            return imgRGB;
         }
 
         public static Bitmap ConvertToBitmap(MIL_ID image)
@@ -1364,9 +1364,9 @@ namespace MilCommon
                     (int leftTopRowIdx, int leftTopColIdx) = FovRecipe.GetFovUiPosRowCol(leftTopFovUiPos);
                     foreach (FovInfo fovInfo in fovInfos)
                     {
-                        FovRecipe recReFovRecipe = VisionRecipeManager.GetFovRecipe(fovInfo);
+                        FovRecipe fovRecipe = VisionRecipeManager.GetFovRecipe(fovInfo);
                         eFovUiPos fovUiPos = 0;
-                        foreach (MainUiRecipe mainUiRecipe in recReFovRecipe.MainUiRecipes)
+                        foreach (MainUiRecipe mainUiRecipe in fovRecipe.MainUiRecipes)
                         {
                             if (mainUiRecipe.MainDisplayType == displayType)
                             {
@@ -1392,9 +1392,9 @@ namespace MilCommon
             finally
             {
                 FreeImage(gridBuffer);
-                foreach (MIL_ID gridImage in overlayImages.Values)
+                foreach (MIL_ID overlayImage in overlayImages.Values)
                 {
-                    FreeImage(gridImage);
+                    FreeImage(overlayImage);
                 }
             }
 
@@ -1404,7 +1404,7 @@ namespace MilCommon
 
         private static ImageSize GetScreenShotImageSize(Dictionary<FovInfo, MIL_ID> overlayImages, eDisplayType displayType)
         {
-            if (0 < overlayImages.Count && 0 < overlayImages.Count)
+            if (0 < overlayImages.Count)
             {
                 (FovInfo leftTopFovInfo, eFovUiPos leftTopFovUiPos) = ScreenShotUtil.GetLeftTopFovInfo(overlayImages.Keys.ToList(), displayType);
                 if (leftTopFovInfo == null)
