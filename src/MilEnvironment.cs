@@ -575,7 +575,7 @@ namespace MilCommon
             }
             catch (Exception ex)
             {
-                _Logger.FuncE($"{ex.Message}", "AllocChildImages");
+                _Logger.FuncE(ex.Message, "AllocChildImages");
                 return ErrorVisionUnknown;
             }
             return 0;
@@ -915,8 +915,7 @@ namespace MilCommon
             }
             else
             {
-                MIL_ID childImage = MIL.MbufChild2d(imageId, (int)roi.Left, (int)roi.Top, (int)roi.Width, (int)roi.Height, MIL.M_NULL);
-                return childImage;
+                return MIL.MbufChild2d(imageId, (int)roi.Left, (int)roi.Top, (int)roi.Width, (int)roi.Height, MIL.M_NULL);
             }
         }
         public static MIL_ID CropImage(MIL_ID imageId, ROI roi)
@@ -930,8 +929,7 @@ namespace MilCommon
             // both axes; otherwise the original image comes back.
             if (imageSize.Width > roi.Width && imageSize.Height > roi.Height)
             {
-                MIL_ID childImage = MIL.MbufChild2d(imageId, (int)roi.Left, (int)roi.Top, (int)roi.Width, (int)roi.Height, MIL.M_NULL);
-                return childImage;
+                return MIL.MbufChild2d(imageId, (int)roi.Left, (int)roi.Top, (int)roi.Width, (int)roi.Height, MIL.M_NULL);
             }
             else
             {
@@ -1149,8 +1147,7 @@ namespace MilCommon
             Bitmap bitmap;
             if (image == MIL.M_NULL)
             {
-                bitmap = ThumbnailUtil.GetDefaultImage();
-                return bitmap;
+                return ThumbnailUtil.GetDefaultImage();
             }
             try
             {
