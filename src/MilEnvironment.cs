@@ -1247,12 +1247,12 @@ namespace MilCommon
         }
         public static int GetSharpness(MIL_ID image)
         {
-            MIL_INT iValue = 0;
+            MIL_INT sharpness = 0;
             // Passing M_NULL as the digitizer makes MdigFocus only evaluate the sharpness of the
             // given image; no lens is moved.
-            MIL.MdigFocus(MIL.M_NULL, image, MIL.M_DEFAULT, null, IntPtr.Zero, MIL.M_DEFAULT, MIL.M_DEFAULT, MIL.M_DEFAULT, MIL.M_DEFAULT, MIL.M_SHARPNESS_FOCUS, ref iValue);
+            MIL.MdigFocus(MIL.M_NULL, image, MIL.M_DEFAULT, null, IntPtr.Zero, MIL.M_DEFAULT, MIL.M_DEFAULT, MIL.M_DEFAULT, MIL.M_DEFAULT, MIL.M_SHARPNESS_FOCUS, ref sharpness);
 
-            return (int)iValue;
+            return (int)sharpness;
         }
 
         public static BrightnessResult GetBrightnessWithCropRoi(MIL_ID image, Rect cropRoi)
